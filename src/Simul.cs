@@ -277,9 +277,9 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                 gsStore = sStore;
                 // This cuts the stored string back to the companion's part, so closing can append
                 // the current marks. For example, "2,5,7" with giSimulTop 4 gives i=1, and the cut
-                // before "5" leaves "2".
-                if (i < sa.Length - 1) {
-                    int l = sStore.IndexOf(sa[i]) - 1;
+                // before "5" leaves "2". With no companion number, nothing is left.
+                if (i < sa.Length) {
+                    int l = Math.Max(sStore.IndexOf(sa[i]) - 1, 0);
                     gsStore = sStore.Remove(l);
                 }
             }
