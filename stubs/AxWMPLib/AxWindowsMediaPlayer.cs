@@ -1,7 +1,6 @@
 // Stand-in for the Windows Media Player ActiveX control, a host program that can't run here.
 // It plays nothing: it keeps the URL and a play state, raises PlayStateChange on each change,
 // and shows the state and URL as its text. Only the members that SimulPad uses are here.
-using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
