@@ -17,5 +17,4 @@ if (k == null) {
 k.Close();
 '
 bash stubs/companion/companion.sh
-mkdir -p "${XDG_CONFIG_HOME:-$HOME/.config}/CyteVex/SimulPad"
 MONO_IOMAP=all exec mono src/bin/Release/net48/SimulPad.exe

@@ -188,13 +188,13 @@ namespace SimulPad
 
 private void Simul_Shown(object sender, System.EventArgs e) {
             Microsoft.Win32.RegistryKey RegKey
-            = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(this.sMyRegKey);
+            = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(this.sMyRegKey);
             // Window position, volume and last station all come from this key, each read as an
-            // int.
-            this.Left = (int)RegKey.GetValue("Left");
-            this.Top = (int)RegKey.GetValue("Top");
-            this.axWindowsMediaPlayer1.settings.volume = (int)RegKey.GetValue("Volume");
-            giNow = (int)RegKey.GetValue("Again");
+            // int. On the first start the key is new and each keeps its current value.
+            this.Left = (int)RegKey.GetValue("Left", this.Left);
+            this.Top = (int)RegKey.GetValue("Top", this.Top);
+            this.axWindowsMediaPlayer1.settings.volume = (int)RegKey.GetValue("Volume", this.axWindowsMediaPlayer1.settings.volume);
+            giNow = (int)RegKey.GetValue("Again", giNow);
             RegKey.Close();
 
             string sStore = "";
@@ -202,7 +202,7 @@ private void Simul_Shown(object sender, System.EventArgs e) {
             Microsoft.Win32.RegistryKey regKey;
             try {
                 // The companion app's key may be absent. The catch leaves sStore and sRadiko
-                // empty, and SIMUL_DATA then stays empty.
+                // empty, and SIMUL_DATA then stays empty: the window says so and closes.
                 regKey = Registry.CurrentUser.OpenSubKey(this.sMuRadikoKey);
                 sStore = (string)regKey.GetValue("Use");
                 sRadiko = (string)regKey.GetValue("StationData");
@@ -213,6 +213,10 @@ private void Simul_Shown(object sender, System.EventArgs e) {
 
             if (sRadiko != "" && sRadiko != null) {
                 SIMUL_DATA = sRadiko;
+            } else {
+                MessageBox.Show("局データが見つかりません。", "さいまるぱっど", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                Close();
+                return;
             }
 
             this.axWindowsMediaPlayer1.uiMode = "mini";
@@ -324,9 +328,9 @@ private void Simul_Shown(object sender, System.EventArgs e) {
         private void btnRandom_Click(object sender, System.EventArgs e) {
             int iTime = System.Environment.TickCount;
             Random r = new Random(iTime);
-            // The pick is drawn only from the first 89 buttons. PerformClick raises
-            // CheckedChanged, which starts playback.
-            rbStation[r.Next(89)].PerformClick();
+            // The pick is drawn only from the first 89 buttons, or from all of them when there are
+            // fewer. PerformClick raises CheckedChanged, which starts playback.
+            rbStation[r.Next(Math.Min(89, giId))].PerformClick();
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
@@ -443,6 +447,7 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                         sStore += rbStation[iCount].Text;
                     }
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(NICE_DATA));
                 File.WriteAllText(NICE_DATA, sStore, Encoding.GetEncoding("Shift_JIS"));
             }
         }
@@ -451,6 +456,10 @@ private void Simul_Shown(object sender, System.EventArgs e) {
             DialogResult dr = MessageBox.Show("いいね！を復元しますか？", "さいまるぱっど", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
             if (dr == DialogResult.Yes) {
                 string sStore = "";
+                // Before anything is saved there is no file, and nothing is restored.
+                if (!File.Exists(NICE_DATA)) {
+                    return;
+                }
                 StreamReader sr = new StreamReader(NICE_DATA, Encoding.GetEncoding("Shift_JIS"));
                 sStore = sr.ReadToEnd();
                 sr.Close();

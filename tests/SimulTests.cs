@@ -23,13 +23,13 @@ namespace SimulPad.Tests
         private const int STATIONS = 91;
 
         /// <summary>
-        /// Writes a station file of three companion rows (so giSimulTop is 4), then 91 stations
-        /// with an empty-URL row among them, and the registry values a start reads; then shows the
-        /// window. The last station's name repeats the first's.
+        /// Writes a station file of three companion rows (so giSimulTop is 4), then 91 (or the given
+        /// number of) stations with an empty-URL row among them, and the registry values a start
+        /// reads; then shows the window. The 91st station's name repeats the first's.
         /// </summary>
-        private static Simul Start(string sUse) {
+        private static Simul Start(string sUse, int iStations = STATIONS) {
             StringBuilder sb = new StringBuilder("相棒の局1,http://c.example.com/1,13\r\n相棒の局2,http://c.example.com/2,27\r\n相棒の局3,http://c.example.com/3,40\r\n");
-            for (int i = 0; i < STATIONS; i++) {
+            for (int i = 0; i < iStations; i++) {
                 sb.AppendFormat("{0},{1},{2}\r\n", Name(i), Url(i), 70 + i % 11);
                 if (i == 2) {
                     sb.Append("休止中の局,,72\r\n");
@@ -100,6 +100,16 @@ namespace SimulPad.Tests
                 Assert.DoesNotContain(rbs, rb => rb.Checked);
                 Assert.Equal("", Player(f).URL);
             }
+            // A first start finds no key of its own.
+            Registry.CurrentUser.DeleteSubKeyTree(MY_KEY);
+            using (Simul f = Show()) {
+                Assert.Equal(new[] { 1, 3 }, Marked(f));
+            }
+            // Without the companion's key there is no station file: the window says so and closes.
+            Registry.CurrentUser.DeleteSubKeyTree(COMPANION_KEY);
+            Simul g = null;
+            Confirm("OK", () => g = Show());
+            Assert.True(g.IsDisposed);
         }
 
         [Fact]
@@ -118,12 +128,14 @@ namespace SimulPad.Tests
 
         [Fact]
         public void RandomPlaysOneOfTheFirst89Stations() {
-            using (Simul f = Start("")) {
-                for (int i = 0; i < 30; i++) {
-                    Click(f, "btnRandom");
-                    int iNow = Enumerable.Range(0, STATIONS).Single(j => Station(f, j).Checked);
-                    Assert.InRange(iNow, 0, 88);
-                    Assert.Equal(Url(iNow).Replace("^1", ""), Player(f).URL);
+            foreach (int iStations in new[] { STATIONS, 10 }) {
+                using (Simul f = Start("", iStations)) {
+                    for (int i = 0; i < 30; i++) {
+                        Click(f, "btnRandom");
+                        int iNow = Enumerable.Range(0, iStations).Single(j => Station(f, j).Checked);
+                        Assert.InRange(iNow, 0, Math.Min(88, iStations - 1));
+                        Assert.Equal(Url(iNow).Replace("^1", ""), Player(f).URL);
+                    }
                 }
             }
         }
@@ -207,36 +219,40 @@ namespace SimulPad.Tests
             Assert.Equal("1,5", Value(COMPANION_KEY, "Use"));
         }
 
-        /// <summary>Clicks a menu item and answers its confirmation with the given button.</summary>
-        private static void Confirm(Simul f, int iItem, string sAnswer) {
+        /// <summary>Runs the action and answers the message box it shows with the given button.</summary>
+        private static void Confirm(string sAnswer, Action act) {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) => {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o != f);
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(o => !(o is Simul));
                 if (box != null) {
                     timer.Stop();
                     box.Controls.OfType<Button>().First(b => b.Text == sAnswer).PerformClick();
                 }
             };
             timer.Start();
-            f.ContextMenuStrip.Items[iItem].PerformClick();
+            act();
             timer.Dispose();
         }
 
         [Fact]
         public void SavedFavouritesComeBackOnRestore() {
-            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CyteVex/SimulPad"));
             using (Simul f = Start("")) {
+                Action save = f.ContextMenuStrip.Items[0].PerformClick;
+                Action restore = f.ContextMenuStrip.Items[1].PerformClick;
+                // Nothing is saved yet, so nothing is restored.
+                Confirm("Yes", restore);
+                Assert.Empty(Marked(f));
                 foreach (int i in new[] { 0, 5, 0, 8 }) {
                     Station(f, i).PerformClick();
                     Click(f, "btnNice");
                     if (i == 5) {
-                        Confirm(f, 0, "Yes");
+                        Confirm("Yes", save);
                     }
                 }
                 Assert.Equal(new[] { 5, 8 }, Marked(f));
-                Confirm(f, 1, "No");
+                Confirm("No", restore);
                 Assert.Equal(new[] { 5, 8 }, Marked(f));
-                Confirm(f, 1, "Yes");
+                Confirm("Yes", restore);
                 // The last station bears the first one's name, so it is marked too.
                 Assert.Equal(new[] { 0, 5, STATIONS - 1 }, Marked(f));
             }
