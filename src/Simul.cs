@@ -49,7 +49,7 @@ namespace SimulPad
         /// Area codes in the data file start at 70. Subtracting this gives the index into the
         /// 11-byte SimulArea array, so codes 70 to 80 fit.
         /// </summary>
-        private const int SZIMUL_AREA_SHIFT = 70;
+        private const int SIMUL_AREA_SHIFT = 70;
         private string SIMUL_DATA = "";
         /// <summary>
         /// Offset between a station's index here and the number stored in the shared "Use" list. It
@@ -397,7 +397,7 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                     // companion app.
                     int iStore = iCount + giSimulTop;
                     gsStore += iStore.ToString();
-                    bSimulArea[giArea[iCount] - SZIMUL_AREA_SHIFT] = 1;
+                    bSimulArea[giArea[iCount] - SIMUL_AREA_SHIFT] = 1;
                 }
             }
 
