@@ -229,21 +229,21 @@ private void Simul_Shown(object sender, System.EventArgs e) {
             bool bTop = true;
             while(sr.Peek() > -1) {
                 string sLine = sr.ReadLine();
-                string[] aaa = sLine.Split(',');
+                string[] sItems = sLine.Split(',');
                 // Rows before the first area-70 row belong to the companion app. They only advance
                 // giSimulTop and create no buttons.
-                if (aaa[2] != "70" && bTop) {
+                if (sItems[2] != "70" && bTop) {
                     giSimulTop += 1;
                 } else {
                     bTop = false;
                     // Rows with an empty name or URL get no button and no index, so giId stays
                     // dense.
-                    if (aaa[0] != "" && aaa[1] != "") {
-                        aryUrl.Add(aaa[1]);
-                        giArea[giId] = int.Parse(aaa[2]);
+                    if (sItems[0] != "" && sItems[1] != "") {
+                        aryUrl.Add(sItems[1]);
+                        giArea[giId] = int.Parse(sItems[2]);
                         rbStation[giId] = new RadioButton();
                         rbStation[giId].Name = giId.ToString();
-                        rbStation[giId].Text = aaa[0];
+                        rbStation[giId].Text = sItems[0];
                         rbStation[giId].Font = new System.Drawing.Font("ＭＳ Ｐゴシック", 8.5F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
                         rbStation[giId].Left = iLoc_x;
                         rbStation[giId].Top = iLine * HEIGHT + MARGIN_Y;
