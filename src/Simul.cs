@@ -464,17 +464,17 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                 sStore = sr.ReadToEnd();
                 sr.Close();
                 if (sStore != "" && sStore != null) {
-                    string[] sSore = sStore.Split(',');
+                    string[] sNames = sStore.Split(',');
                     // Old marks are cleared first, so the restore replaces favourites rather than
                     // merging with them.
                     for (int iCount = 0; iCount < gNice.Length; iCount++) {
                         gNice[iCount] = 0;
                     }
                     for (int iCount = 0; iCount < giId; iCount++) {
-                        for (int jCount = 0; jCount < sSore.Length; jCount++) {
+                        for (int jCount = 0; jCount < sNames.Length; jCount++) {
                             // Names are matched exactly. A name that appears twice in the station
                             // list marks every matching button.
-                            if (rbStation[iCount].Text == sSore[jCount]) {
+                            if (rbStation[iCount].Text == sNames[jCount]) {
                                 gNice[iCount] = 1;
                             }
                         }
