@@ -283,8 +283,7 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                 // the current marks. For example, "2,5,7" with giSimulTop 4 gives i=1, and the cut
                 // before "5" leaves "2". With no companion number, nothing is left.
                 if (i < sa.Length) {
-                    int l = Math.Max(sStore.IndexOf(sa[i]) - 1, 0);
-                    gsStore = sStore.Remove(l);
+                    gsStore = sStore.Remove(Math.Max(sStore.IndexOf(sa[i]) - 1, 0));
                 }
             }
             Mark();
@@ -326,8 +325,7 @@ private void Simul_Shown(object sender, System.EventArgs e) {
         }
 
         private void btnRandom_Click(object sender, System.EventArgs e) {
-            int iTime = System.Environment.TickCount;
-            Random r = new Random(iTime);
+            Random r = new Random(System.Environment.TickCount);
             // The pick is drawn only from the first 89 buttons, or from all of them when there are
             // fewer. PerformClick raises CheckedChanged, which starts playback.
             rbStation[r.Next(Math.Min(89, giId))].PerformClick();
@@ -395,18 +393,15 @@ private void Simul_Shown(object sender, System.EventArgs e) {
                     }
                     // Stored numbers are shifted back into the shared numbering used by the
                     // companion app.
-                    int iStore = iCount + giSimulTop;
-                    gsStore += iStore.ToString();
+                    gsStore += (iCount + giSimulTop).ToString();
                     bSimulArea[giArea[iCount] - SIMUL_AREA_SHIFT] = 1;
                 }
             }
 
-            int iVolume = this.axWindowsMediaPlayer1.settings.volume;
-            RegKey.SetValue("Volume", iVolume);
+            RegKey.SetValue("Volume", this.axWindowsMediaPlayer1.settings.volume);
             // The station is remembered only when closing through the Again button. Any other
             // close stores -1.
-            int iAgain = (gbAgain) ? giNow : -1;
-            RegKey.SetValue("Again", iAgain);
+            RegKey.SetValue("Again", gbAgain ? giNow : -1);
 
             RegKey.Close();
            
